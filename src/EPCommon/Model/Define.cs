@@ -1,0 +1,20 @@
+using Aitex.Core.RT.Log;
+using Aitex.Core.Util;
+
+namespace EPCommon.Model
+{
+    public enum EndPointFlag
+    {
+        Out = 0,
+        Error,
+        Info,
+        Start,
+        DelayEnd,
+        Normalize,
+        Check,
+        Capture,
+        Stop,
+        Failed,
+        Slope,
+    }
+}

@@ -1,0 +1,22 @@
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Security.Cryptography.X509Certificates;
+
+namespace EPCommon.Model.Policy
+{
+    public interface IPolicy
+    {
+        bool Calc(double value, long time, OnNotify notify);
+        void Reset();
+    }
+
+    public interface IChecker
+    {
+        IPolicy Policy
+        {
+            get;
+        }
+
+        bool Check(string name, double value, long time, long startTime, OnNotify notify);
+        void Reset();
+    }
+}

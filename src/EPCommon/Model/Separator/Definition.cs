@@ -1,0 +1,10 @@
+namespace EPCommon.Model
+{
+    public enum SequenceType
+    {
+        IF,
+        ELSE,
+        ELIF,
+        EQU,
+    }
+}

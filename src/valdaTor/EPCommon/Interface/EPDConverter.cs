@@ -1,0 +1,68 @@
+using Aitex.Core.Util;
+using EPCommon.Model.Scripts;
+using EPInterface.Datas;
+using System;
+
+namespace EPCommon.Interface
+{
+    public class EPDConverter
+    {
+        public static ScriptModelDefine Config2Model(EPDConfig config)
+        {
+            return Singleton<ConvertImp>.Instance.Config2Model(config);
+        }
+
+        public static string ParseFormula(string func, int time)
+        {
+            int start = func.IndexOf("SLOPE(");
+            if (start < 0)
+                return func;
+            func = func.Substring(start + 6);
+            int end = func.IndexOf(")");
+            if (end > 0)
+            {
+
+            }
+            return "";
+        }
+
+        public static string ParseColum(string logic)
+        {
+            string[] s = new string[] { "C1", "C2", "C3" };
+
+            return "";
+        }
+
+        public static EPDConfig Model2Config(ScriptModelDefine model)
+        {
+            return null;
+        }
+
+        public static ScriptModelDefine Test()
+        {
+            EPDConfig config = new EPDConfig();
+            config.nParameterCount = 1;
+            {
+                int i = 0;
+                config.Columns[i] = new EPDColumn();
+                config.Columns[i].bNormalization = true;
+                config.Columns[i].nCCDExposureTime = 100;
+                config.Columns[i].nPreFilterTime = 2000;
+                config.Columns[i].nPostFilterTime = 3000;
+                config.Columns[i].algorithmType = AlgorithmType.SLOPE;
+                config.Columns[i].nCriteria = 0.3;
+                config.Columns[i].nDelayTime = 5000;
+                config.Columns[i].nValidationTime = 2000;
+                config.Columns[i].nTimeWindow = 2500;
+                config.Columns[i].nMinimalTime = 500;
+                config.Columns[i].nPostponeTime = 4000;
+                config.Columns[i].nValidationValue = 25;
+                config.Columns[i].nWaveLength = new ushort[] { 298, 398, 498, 598 };
+                config.Columns[i].nBinning = new ushort[] { 4, 6, 8, 10 };
+                config.Columns[i].cFunc = "3*SLOPE(SLOPE(A/B)^4 + SLOPE(C)) + 2";
+            }
+
+            return Config2Model(config);
+        }
+    }
+}

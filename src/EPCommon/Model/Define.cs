@@ -1,5 +1,5 @@
-using Aitex.Core.RT.Log;
-using Aitex.Core.Util;
+using Torrozo.Core.RT.Log;
+using Torrozo.Core.Util;
 
 namespace EPCommon.Model
 {

@@ -40,7 +40,7 @@ namespace EPCommon.Model
             rawDataItem.RegionData = new double[32];
             rawDataItem.TrendData = new double[32];
 
-            buffer = BufferManager.Instance.GetBuffer(channel);
+            buffer = Singleton<BufferManager>.Instance.GetBuffer(channel);
             worker = new ScriptModel(channel, notify);
         }
 

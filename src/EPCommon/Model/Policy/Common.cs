@@ -1,7 +1,6 @@
-using Aitex.Core.RT.Log;
-using Aitex.Core.Util;
+using Torrozo.Core.RT.Log;
+using Torrozo.Core.Util;
 using EPCommon.File;
-using EPCommon.SystemData;
 using EPInterface.Data;
 
 namespace EPCommon.Model.Policy

@@ -1,4 +1,4 @@
-using Aitex.Core.Util;
+using Torrozo.Core.Util;
 using EPCommon.Model.Scripts;
 using EPInterface.Datas;
 using System;

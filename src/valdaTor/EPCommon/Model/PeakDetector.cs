@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Aitex.Core.RT.Log;
+using Torrozo.Core.RT.Log;
 using EPInterface.Datas;
 
 namespace EPCommon.Model.Policy

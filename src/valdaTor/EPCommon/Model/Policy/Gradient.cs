@@ -1,5 +1,5 @@
 using System;
-using Aitex.Core.RT.Log;
+using Torrozo.Core.RT.Log;
 using EPInterface.Datas;
 
 namespace EPCommon.Model.Policy

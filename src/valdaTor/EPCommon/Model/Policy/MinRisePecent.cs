@@ -1,6 +1,6 @@
 using System;
-using Aitex.Core.RT.Log;
-using Aitex.Core.Util;
+using Torrozo.Core.RT.Log;
+using Torrozo.Core.Util;
 using EPInterface.Datas;
 
 namespace EPCommon.Model.Policy

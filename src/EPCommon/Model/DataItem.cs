@@ -124,18 +124,23 @@ namespace EPCommon.Model
 
         public double Avg(int count)
         {
-            if (count == 0)
-                return 0;
-            double sum = 0;
-            for (int i = 0; i < count; i++)
-                sum += buffer[(index -i%BufferSize + BufferSize)%BufferSize];
-
-            return sum / count;
+            return Avg(buffer, count);
         }
 
         public double Avg2(int count)
         {
-            return 0;
+            return Avg(rawData, count);
+        }
+
+        private double Avg(double[] data, int count)
+        {
+            if (count == 0)
+                return 0;
+            double sum = 0;
+            for (int i = 0; i < count; i++)
+                sum += data[(index - 1 - i % BufferSize + BufferSize) % BufferSize];
+
+            return sum / count;
         }
 
         public double Per(int count)

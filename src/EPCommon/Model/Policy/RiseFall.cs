@@ -24,7 +24,7 @@ namespace EPCommon.Model.Policy
 
         public RiseFall(bool rise)
         {
-            _rise = true;
+            _rise = rise;
         }
 
         public void Reset()

@@ -30,7 +30,7 @@ namespace EPCommon.Data
         {
             lock (_locker)
             {
-                _index = -1;
+                _index = 0;
             }
         }
         public void Write(ushort[] buffer, int counter, long ticket)

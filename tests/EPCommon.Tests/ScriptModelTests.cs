@@ -69,5 +69,32 @@ namespace EPCommon.Tests
             Assert.Contains(events, e => e.Type == EndPointFlag.Out && e.Info.StartsWith("Error: ELSE-Statement"));
             Assert.Contains(events, e => e.Type == EndPointFlag.Error && e.Info == "Error: Not Ready!");
         }
+
+        [Fact]
+        public void ScriptFunctionsReadTheRegionHistory()
+        {
+            var model = new ScriptModelDefine();
+            model.Param.DelayTime = 0;
+            model.Regions.Add(new Region { Name = "R1", WaveMin = 410, WaveMax = 420, FilterTime = 350 });
+            model.Formulas.Add(new Formula { Name = "A", Expression = "Avg(\"R1\", 2)" });
+            model.Formulas.Add(new Formula { Name = "B", Expression = "Avg2(\"R1\", 2)" });
+            model.Formulas.Add(new Formula { Name = "S", Expression = "Slope(\"R1\", 150)" });
+            var script = Start(model);
+
+            var values = new[] { 100, 200, 400, 800 };
+            var item = Host.Item();
+            for (int k = 0; k < values.Length; k++)
+            {
+                item = Host.Item(values[k], 101 + 100 * k);
+                script.Monitor(ref item);
+            }
+
+            Assert.DoesNotContain(events, e => e.Type == EndPointFlag.Error);
+            double filtered = (800 + 800 + 400) / 3.0;
+            Assert.Equal(filtered, item.RegionData[0], 6);
+            Assert.Equal((filtered + 400) / 2, item.TrendData[0], 6);
+            Assert.Equal((800 + 400) / 2.0, item.TrendData[1], 6);
+            Assert.Equal((filtered - 200) / 0.2, item.TrendData[2], 6);
+        }
     }
 }

@@ -6,7 +6,7 @@ using Torrozo.Core.Util;
 namespace EPCommon.Tests
 {
     /// <summary>
-    /// Plays the host's part: one spectrometer per channel, 1024 pixels from 300 nm, 1 nm apart
+    /// Plays the host's part: one spectrometer per channel, 1024 pixels from 200 nm, 1 nm apart
     /// </summary>
     public static class Host
     {
@@ -17,7 +17,7 @@ namespace EPCommon.Tests
 
         public static double[] Waves()
         {
-            return Enumerable.Range(0, EpConst.MAX_RAW_DATA_LENGTH).Select(i => 300.0 + i).ToArray();
+            return Enumerable.Range(0, EpConst.MAX_RAW_DATA_LENGTH).Select(i => 200.0 + i).ToArray();
         }
 
         public static DataBuffer Channel(int channel)

@@ -1,7 +1,9 @@
 using Torrozo.Core.Util;
+using EPCommon.Model;
 using EPCommon.Model.Scripts;
 using EPInterface.Datas;
 using System;
+using System.Collections.Generic;
 
 namespace EPCommon.Interface
 {
@@ -12,18 +14,20 @@ namespace EPCommon.Interface
             return Singleton<ConvertImp>.Instance.Config2Model(config);
         }
 
-        public static string ParseFormula(string func, int time)
+        /// <summary>
+        /// Rewrites each SLOPE(x), innermost first, as Slope("helper", time) and adds a helper formula holding x
+        /// </summary>
+        public static string ParseFormula(string func, int time, string name, ICollection<Formula> formulas)
         {
-            int start = func.IndexOf("SLOPE(");
+            int start = func.LastIndexOf("SLOPE(", StringComparison.Ordinal);
             if (start < 0)
                 return func;
-            func = func.Substring(start + 6);
-            int end = func.IndexOf(")");
-            if (end > 0)
-            {
-
-            }
-            return "";
+            int end = start + 6;
+            for (int depth = 1; depth > 0; end++)
+                depth += func[end] == '(' ? 1 : func[end] == ')' ? -1 : 0;
+            string helper = name + "_S" + formulas.Count;
+            formulas.Add(new Formula { Name = helper, Expression = func.Substring(start + 6, end - start - 7) });
+            return ParseFormula(func.Substring(0, start) + $"Slope(\"{helper}\", {time})" + func.Substring(end), time, name, formulas);
         }
 
         public static string ParseColum(string logic)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EPCommon.Data;
 using EPCommon.Model;
 using EPCommon.Model.Scripts;
 using EPInterface.Datas;
@@ -28,17 +29,23 @@ namespace EPCommon.Tests
             return device;
         }
 
+        private static void Feed(DataBuffer buffer, ModelDevice device, int first, int last)
+        {
+            long start = buffer.QueryStepTime();
+            for (int k = first; k <= last; k++)
+            {
+                buffer.Write(Host.Spectrum(k <= 6 ? 1000 : 200), k, start + 1000 * k);
+                device.Monitor(false);
+            }
+        }
+
         [Fact]
         public void FallingBandIsCapturedOnItsChannel()
         {
             var buffer = Host.Channel(1);
             var device = StartDevice(1);
             long start = buffer.QueryStepTime();
-            for (int k = 1; k <= 9; k++)
-            {
-                buffer.Write(Host.Spectrum(k <= 6 ? 1000 : 200), k, start + 1000 * k);
-                device.Monitor(false);
-            }
+            Feed(buffer, device, 1, 9);
             device.Stop();
 
             Assert.Contains(events, e => e.Type == EndPointFlag.DelayEnd);
@@ -59,14 +66,9 @@ namespace EPCommon.Tests
         {
             var buffer = Host.Channel(2);
             var device = StartDevice(2);
-            long start = buffer.QueryStepTime();
-            for (int k = 1; k <= 9; k++)
-            {
-                if (k == 6)
-                    device.Pause();
-                buffer.Write(Host.Spectrum(k <= 6 ? 1000 : 200), k, start + 1000 * k);
-                device.Monitor(false);
-            }
+            Feed(buffer, device, 1, 5);
+            device.Pause();
+            Feed(buffer, device, 6, 9);
             Assert.DoesNotContain(events, e => e.Type == EndPointFlag.Capture);
 
             device.Resume();

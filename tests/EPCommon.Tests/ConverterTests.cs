@@ -68,5 +68,33 @@ namespace EPCommon.Tests
             Assert.Equal(100, item.TrendData[1], 9);
             Assert.Equal(400, Assert.Single(events, e => e.Type == EndPointFlag.Capture).Ticket);
         }
+
+        [Fact]
+        public void ModelGoesBackToTheLegacyConfig()
+        {
+            var config = new EPDConfig { nParameterCount = 2 };
+            config.Columns[0] = new EPDColumn
+            {
+                nCCDExposureTime = 100, nDelayTime = 2000, nPreFilterTime = 1000, nPostFilterTime = 300,
+                algorithmType = AlgorithmType.ALG_RISE_VALUE, nCriteria = 0.5, nValidationTime = 200, nValidationValue = 5,
+                nPostponeTime = 400, nTimeWindow = 500, nMinimalTime = 50,
+                nWaveLength = new ushort[] { 300, 400 }, nBinning = new ushort[] { 4, 6 }, cFunc = "2*SLOPE(SLOPE(A)/B) + 1"
+            };
+            config.Columns[1] = new EPDColumn
+            {
+                nCCDExposureTime = 100, nDelayTime = 2000, nPreFilterTime = 3000, nPostFilterTime = 600,
+                algorithmType = AlgorithmType.ALG_FALL_PERCENT, nCriteria = 20, nValidationTime = 100, nValidationValue = 1,
+                nPostponeTime = 0, nTimeWindow = 0, nMinimalTime = 10,
+                nWaveLength = new ushort[] { 600 }, nBinning = new ushort[] { 10 }, cFunc = "A"
+            };
+
+            var back = EPDConverter.Model2Config(EPDConverter.Config2Model(config));
+            Assert.Equal(2, back.nParameterCount);
+            for (int i = 0; i < 2; i++)
+                Assert.Equivalent(config.Columns[i], back.Columns[i], true);
+
+            config.Columns[0].cFunc = "SLOPE(A";
+            Assert.Equal("SLOPE(C1_A", EPDConverter.Config2Model(config).Formulas[0].Expression);
+        }
     }
 }

@@ -23,8 +23,11 @@ namespace EPCommon.Interface
             if (start < 0)
                 return func;
             int end = start + 6;
-            for (int depth = 1; depth > 0; end++)
+            int depth = 1;
+            for (; depth > 0 && end < func.Length; end++)
                 depth += func[end] == '(' ? 1 : func[end] == ')' ? -1 : 0;
+            if (depth > 0)
+                return func;
             string helper = name + "_S" + formulas.Count;
             formulas.Add(new Formula { Name = helper, Expression = func.Substring(start + 6, end - start - 7) });
             return ParseFormula(func.Substring(0, start) + $"Slope(\"{helper}\", {time})" + func.Substring(end), time, name, formulas);
@@ -39,7 +42,7 @@ namespace EPCommon.Interface
 
         public static EPDConfig Model2Config(ScriptModelDefine model)
         {
-            return null;
+            return Singleton<ConvertImp>.Instance.Model2Config(model);
         }
 
         public static ScriptModelDefine Test()

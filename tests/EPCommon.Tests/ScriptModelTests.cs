@@ -90,11 +90,31 @@ namespace EPCommon.Tests
             }
 
             Assert.DoesNotContain(events, e => e.Type == EndPointFlag.Error);
-            double filtered = (800 + 800 + 400) / 3.0;
+            double filtered = (800 + 400 + 200) / 3.0;
             Assert.Equal(filtered, item.RegionData[0], 6);
-            Assert.Equal((filtered + 400) / 2, item.TrendData[0], 6);
+            Assert.Equal((filtered + (400 + 200) / 2.0) / 2, item.TrendData[0], 6);
             Assert.Equal((800 + 400) / 2.0, item.TrendData[1], 6);
             Assert.Equal((filtered - 200) / 0.2, item.TrendData[2], 6);
+        }
+
+        [Fact]
+        public void RegionItemIsComparedToItsBaselineAndMovedByReset()
+        {
+            var region = new RegionDataItem("R1", 410, 420, 0, Host.Waves(), null);
+            var functor = new FucntionHelper();
+            functor.Add(region.Name, region);
+            var per = new List<double>();
+            foreach (var value in new[] { 100, 300, 150, 400, 400, 600 })
+            {
+                region.Calc(Host.Spectrum(value), 100 * per.Count);
+                per.Add(functor.Per("R1", 2));
+                if (per.Count == 3)
+                    region.Reset();
+            }
+            Assert.Equal(new[] { 0, 0, -0.25, 0, 0, 0.5 }, per);
+
+            region.Reset(100, 150, Host.Waves());
+            Assert.Equal(0, region.Calc(Host.Spectrum(500), 0));
         }
     }
 }

@@ -43,6 +43,8 @@ namespace EPCommon.Model
             }
             counter = 0;
             startTimer = 0;
+            perCount = 0;
+            perValue = 0;
         }
 
         protected double Filter(double value, long filterTime, long ticket)
@@ -70,7 +72,7 @@ namespace EPCommon.Model
 
             for (int i =0; i < counter - 1; i++)
             {
-                ret += rawData[(index - i%BufferSize+BufferSize)%BufferSize];
+                ret += rawData[(index - 1 - i%BufferSize+BufferSize)%BufferSize];
             }
             return ret;
         }
@@ -84,8 +86,8 @@ namespace EPCommon.Model
             var ret = value;
             for (int i = 0; i < counter - 1; i++)
             {
-                str.Append(rawData[(index-i%BufferSize + BufferSize) % BufferSize].ToString("F2") +",");
-                ret += rawData[(index - i % BufferSize + BufferSize) % BufferSize];
+                str.Append(rawData[(index - 1 - i%BufferSize + BufferSize) % BufferSize].ToString("F2") +",");
+                ret += rawData[(index - 1 - i % BufferSize + BufferSize) % BufferSize];
             }
 
             LOG.Info(str.ToString()+","+$"avg is {(ret/counter).ToString("F2")}");
@@ -147,14 +149,14 @@ namespace EPCommon.Model
         {
             if (perCount < count)
             {
-                perValue += buffer[index];
+                perValue += buffer[(index - 1 + BufferSize) % BufferSize];
                 perCount++;
                 return 0;
             }
             else
             {
                 var avg = perValue / perCount;
-                return buffer[index] - avg/avg;
+                return (buffer[(index - 1 + BufferSize) % BufferSize] - avg) / avg;
             }
         }
 

@@ -37,6 +37,8 @@ namespace EPCommon.Model
 
         private void findRegion(ushort low, ushort high, double[] waves)
         {
+            lower = 0;
+            upper = 0;
             for (int i = 0; i < EpConst.MAX_RAW_DATA_LENGTH; i++)
             {
                 if (waves[i] < low)

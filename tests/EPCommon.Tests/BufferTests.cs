@@ -73,6 +73,9 @@ namespace EPCommon.Tests
             Assert.Equal(second, buffer.QueryStepTime());
             Assert.Equal(second, buffer.QueryStepTime(1));
             Assert.Equal(new[] { buffer.QueryStepTime(0), second }, buffer.QueryStepTimes().ToArray());
+
+            buffer.RecipeStart();
+            Assert.Equal(new[] { buffer.StepStart(0, "Main Etch") }, buffer.QueryStepTimes().ToArray());
         }
     }
 }

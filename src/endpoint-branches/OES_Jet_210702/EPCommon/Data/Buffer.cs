@@ -243,6 +243,11 @@ namespace EPCommon.Data
         public long RecipeStart()
         {
             recipeTicket = Ticket;
+            for (int i = 0; i < steps.Length; i++)
+            {
+                steps[i].Ticket = 0;
+                steps[i].EndTicket = 0;
+            }
             return recipeTicket;
         }
 

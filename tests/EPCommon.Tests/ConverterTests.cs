@@ -78,7 +78,7 @@ namespace EPCommon.Tests
                 nCCDExposureTime = 100, nDelayTime = 2000, nPreFilterTime = 1000, nPostFilterTime = 300,
                 algorithmType = AlgorithmType.ALG_RISE_VALUE, nCriteria = 0.5, nValidationTime = 200, nValidationValue = 5,
                 nPostponeTime = 400, nTimeWindow = 500, nMinimalTime = 50,
-                nWaveLength = new ushort[] { 300, 400 }, nBinning = new ushort[] { 4, 6 }, cFunc = "2*SLOPE(SLOPE(A)/B) + 1"
+                nWaveLength = new ushort[] { 300, 400 }, nBinning = new ushort[] { 4, 5 }, cFunc = "2*SLOPE(SLOPE(A)/B) + 1"
             };
             config.Columns[1] = new EPDColumn
             {

@@ -33,7 +33,7 @@ namespace EPCommon.Interface
                     {
                         Name = name + "_" + (char)('A' + j),
                         WaveMin = (ushort)(column.nWaveLength[j] - column.nBinning[j] / 2),
-                        WaveMax = (ushort)(column.nWaveLength[j] + column.nBinning[j] / 2),
+                        WaveMax = (ushort)(column.nWaveLength[j] - column.nBinning[j] / 2 + column.nBinning[j]),
                         FilterTime = column.nPreFilterTime
                     });
                 }

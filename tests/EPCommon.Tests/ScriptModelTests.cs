@@ -101,7 +101,7 @@ namespace EPCommon.Tests
         public void RegionItemIsComparedToItsBaselineAndMovedByReset()
         {
             var region = new RegionDataItem("R1", 410, 420, 0, Host.Waves(), null);
-            var functor = new FucntionHelper();
+            var functor = new FunctionHelper();
             functor.Add(region.Name, region);
             var per = new List<double>();
             foreach (var value in new[] { 100, 300, 150, 400, 400, 600 })

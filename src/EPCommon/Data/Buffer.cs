@@ -167,7 +167,7 @@ namespace EPCommon.Data
             return ret ? idx : save;
         }
 
-        int InvaildZeroDataCount = 1000;
+        int InvalidZeroDataCount = 1000;
         private bool CheckValid(RawDataItem item)
         {
             int count = 0;
@@ -178,7 +178,7 @@ namespace EPCommon.Data
                     count++;
                 }
             }
-            if (count >= InvaildZeroDataCount)
+            if (count >= InvalidZeroDataCount)
             {
                 LOG.Warning(string.Format("Invalid Data, ticket {0}", item.Ticket));
                 return false;

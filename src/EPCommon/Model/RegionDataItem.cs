@@ -20,7 +20,7 @@ namespace EPCommon.Model
             findRegion(low, high, waves);
         }
 
-        public double Calc(ushort[] light,long elpased)
+        public double Calc(ushort[] light,long elapsed)
         {
             double sum = 0;
             for (int i = lower; i < upper; i++)
@@ -29,9 +29,9 @@ namespace EPCommon.Model
             }
 
             double value = (upper - lower > 0) ? sum / (upper - lower) : 0;
-            value = Filter(value, filterTime, elpased);
+            value = Filter(value, filterTime, elapsed);
 
-            Insert(value, elpased);
+            Insert(value, elapsed);
             return value;
         }
 

@@ -42,8 +42,8 @@ namespace EPCommon.Model
 
         public bool bSlope = false;
 
-        private int normationCount = 0;
-        private double normationValue = 0;
+        private int normalizeCount = 0;
+        private double normalizeValue = 0;
 
         public TrendDataItem(string name, string express, EndpointItem ep, string type, OnNotify notify)
             :base(name, notify)
@@ -62,7 +62,7 @@ namespace EPCommon.Model
 
         private double fd = 0;
 
-        public double Calc(string name,double v,long elpased,int deleyTime,int normalizeTime)
+        public double Calc(string name,double v,long elapsed,int delayTime,int normalizeTime)
         {
             {
                 {
@@ -70,7 +70,7 @@ namespace EPCommon.Model
 
                     if (bSlope)
                     {
-                        triggerNormalize.CLK = elpased > deleyTime + normalizeTime + filterTime/2;
+                        triggerNormalize.CLK = elapsed > delayTime + normalizeTime + filterTime/2;
                         if (triggerNormalize.CLK)
                         {
                             if (triggerNormalize.Q)
@@ -85,35 +85,35 @@ namespace EPCommon.Model
                             fd = 0;
                         }
 
-                        Insert(fd, elpased);
+                        Insert(fd, elapsed);
                     }
                     else
                     {
-                        triggerNormalize.CLK = (normalizeTime>0&&elpased > deleyTime);
+                        triggerNormalize.CLK = (normalizeTime>0&&elapsed > delayTime);
                         if (triggerNormalize.CLK)
                         {
                             if (triggerNormalize.Q)
                             {
                                 base.Reset();
                             }
-                            if (elpased < deleyTime + normalizeTime)
+                            if (elapsed < delayTime + normalizeTime)
                             {
-                                normationValue += v;
-                                ++normationCount;
+                                normalizeValue += v;
+                                ++normalizeCount;
                                 fd = 1;
                             }
                             else
                             {
-                                fd = (normationCount > 0) ? v / (normationValue / normationCount) : v;
+                                fd = (normalizeCount > 0) ? v / (normalizeValue / normalizeCount) : v;
                             }
-                            fd = Filter(fd, filterTime,elpased);
+                            fd = Filter(fd, filterTime,elapsed);
 
-                            Insert(fd, elpased);
+                            Insert(fd, elapsed);
                         }
                         else
                         {
-                            fd = Filter(v, filterTime, elpased);
-                            Insert(fd, elpased);
+                            fd = Filter(v, filterTime, elapsed);
+                            Insert(fd, elapsed);
                         }
                     }
                 }
@@ -123,17 +123,17 @@ namespace EPCommon.Model
             return fd;
         }
 
-        public void Check(string name,long elpased, long startTime)
+        public void Check(string name,long elapsed, long startTime)
         {
 
             if (_checker!=null)
             {
-                trigger.CLK = _checker.Check(name,fd,elpased,startTime,notify);
+                trigger.CLK = _checker.Check(name,fd,elapsed,startTime,notify);
                 if (trigger.Q)
                 {
                     overTimer.Start(overTime);
                     TriggerValue = fd;
-                    TriggerTicket = elpased;
+                    TriggerTicket = elapsed;
                 }
             }
         }
@@ -151,8 +151,8 @@ namespace EPCommon.Model
 
             overTimer.Stop();
             triggerNormalize.CLK = true;
-            normationCount = 0;
-            normationValue = 0;
+            normalizeCount = 0;
+            normalizeValue = 0;
             base.Reset();
         }
 

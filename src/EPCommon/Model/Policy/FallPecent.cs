@@ -39,13 +39,13 @@ namespace EPCommon.Model.Policy
             {
                 if (value < _refValue)
                 {
-                    double pecent = Math.Abs((value - _refValue) / _refValue) * 100;
-                    _trigEvent.CLK = pecent > Threshold;
+                    double percent = Math.Abs((value - _refValue) / _refValue) * 100;
+                    _trigEvent.CLK = percent > Threshold;
                     if (_trigEvent.CLK)
                     {
                         if (_trigEvent.Q)
                         {
-                            Notify.Invoke(new InfoEventArgs() { Type = EndPointFlag.Info, Info = $"FallPecent {pecent.ToString("F1")} over {Threshold}.Ref is {_refValue.ToString("F1")}, valuse is {value.ToString("F1")}" });
+                            Notify.Invoke(new InfoEventArgs() { Type = EndPointFlag.Info, Info = $"FallPecent {percent.ToString("F1")} over {Threshold}.Ref is {_refValue.ToString("F1")}, valuse is {value.ToString("F1")}" });
                         }
                         return true;
                     }

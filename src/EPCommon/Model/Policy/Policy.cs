@@ -52,14 +52,14 @@ namespace EPCommon.Model.Policy
             if (null != _policy)
                 _policy.Reset();
         }
-        public bool Check(string name, double value, long elpasedTime, long checkTime, OnNotify Notify)
+        public bool Check(string name, double value, long elapsedTime, long checkTime, OnNotify Notify)
         {
             if (_trigEvent.Q)
                 return true;
-            _trigEvent.CLK = _policy.Calc(value, elpasedTime - checkTime, Notify);
+            _trigEvent.CLK = _policy.Calc(value, elapsedTime - checkTime, Notify);
             if (_trigEvent.Q)
             {
-                string info = string.Format("{0} {1} is triggered by elpased {2} ms. Value is {3}.", name, _policy.ToString(), elpasedTime, value.ToString("F2"));
+                string info = string.Format("{0} {1} is triggered by elpased {2} ms. Value is {3}.", name, _policy.ToString(), elapsedTime, value.ToString("F2"));
                 Notify.Invoke(new InfoEventArgs { Type = EndPointFlag.Check, Info = info });
             }
             return _trigEvent.M;
@@ -92,11 +92,11 @@ namespace EPCommon.Model.Policy
         /// </summary>
         /// <param name="name"></param>
         /// <param name="value"></param>
-        /// <param name="elpasedTime"></param>
+        /// <param name="elapsedTime"></param>
         /// <param name="checkTime"></param>
         /// <param name="Notify"></param>
         /// <returns></returns>
-        public bool Check(string name, double value, long elpasedTime, long checkTime, OnNotify Notify)
+        public bool Check(string name, double value, long elapsedTime, long checkTime, OnNotify Notify)
         {
             if (_trigEvent.Q)
                 return true;
@@ -104,8 +104,8 @@ namespace EPCommon.Model.Policy
             {
                 _timer.Start(Time);
             }
-            string info = string.Format("{0} Time check. Value is {1}, elpased {2} ms.", name, value.ToString("F2"), elpasedTime);
-            if (!_policy.Calc(value, elpasedTime - checkTime, Notify))
+            string info = string.Format("{0} Time check. Value is {1}, elpased {2} ms.", name, value.ToString("F2"), elapsedTime);
+            if (!_policy.Calc(value, elapsedTime - checkTime, Notify))
             {
                 _timer.Start(Time);
                 return false;
@@ -113,7 +113,7 @@ namespace EPCommon.Model.Policy
             _trigEvent.CLK = _timer.IsTimeout();
             if (_trigEvent.Q)
             {
-                info = string.Format("{0} {1} is triggered by elpased {2} ms, ValidationTime {3}", name, _policy.ToString(), elpasedTime, Time);
+                info = string.Format("{0} {1} is triggered by elpased {2} ms, ValidationTime {3}", name, _policy.ToString(), elapsedTime, Time);
                 Notify.Invoke(new InfoEventArgs { Type = EndPointFlag.Check, Info = info });
             }
             return _trigEvent.Q;

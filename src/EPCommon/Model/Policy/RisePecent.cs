@@ -11,7 +11,7 @@ namespace EPCommon.Model.Policy
         public double Threshold { get; set; }
         private int _count = 0;
         private double _total = 0;
-        private double _refVaule = 0;
+        private double _refValue = 0;
         R_TRIG _trigEvent = new R_TRIG();
 
         public RisePecent()
@@ -22,7 +22,7 @@ namespace EPCommon.Model.Policy
         {
             _count = 0;
             _total = 0;
-            _refVaule = 0;
+            _refValue = 0;
             _trigEvent.RST = true;
         }
 
@@ -32,19 +32,19 @@ namespace EPCommon.Model.Policy
             {
                 _total += value;
                 _count++;
-                _refVaule = _total / _count;
+                _refValue = _total / _count;
                 return false;
             }
 
-            if (value > _refVaule)
+            if (value > _refValue)
             {
-                double pecent = Math.Abs((value - _refVaule) / _refVaule) * 100;
-                _trigEvent.CLK = pecent >= Threshold;
+                double percent = Math.Abs((value - _refValue) / _refValue) * 100;
+                _trigEvent.CLK = percent >= Threshold;
                 if (_trigEvent.CLK)
                 {
                     if (_trigEvent.Q)
                     {
-                        Notify.Invoke(new InfoEventArgs() { Type = EndPointFlag.Info, Info = $"RisePecent {pecent.ToString("F1")} over {Threshold}.Ref is {_refVaule.ToString("F1")}, valuse is {value.ToString("F1")}" });
+                        Notify.Invoke(new InfoEventArgs() { Type = EndPointFlag.Info, Info = $"RisePecent {percent.ToString("F1")} over {Threshold}.Ref is {_refValue.ToString("F1")}, valuse is {value.ToString("F1")}" });
                     }
                     return true;
                 }

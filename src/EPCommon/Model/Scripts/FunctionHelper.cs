@@ -3,14 +3,14 @@ using System.Collections.Generic;
 
 namespace EPCommon.Model.Scripts
 {
-    public class FucntionHelper
+    public class FunctionHelper
     {
         /// <summary>
         /// 局部缓存
         /// </summary>
         public Dictionary<string, DataItem> Items = new Dictionary<string, DataItem>();
 
-        public FucntionHelper()
+        public FunctionHelper()
         {
             Items.Clear();
         }

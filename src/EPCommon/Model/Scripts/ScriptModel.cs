@@ -13,10 +13,10 @@ namespace EPCommon.Model.Scripts
     {
         private Lua lua;
         private ScriptModelDefine model;
-        private List<string> ListSeqenceCmd = new List<string>();
+        private List<string> ListSequenceCmd = new List<string>();
         private List<RegionDataItem> ListRegions = new List<RegionDataItem>();
         private List<TrendDataItem> ListTrends = new List<TrendDataItem>();
-        private FucntionHelper functor = new FucntionHelper();
+        private FunctionHelper functor = new FunctionHelper();
         private long StartTicket = 0;
         private int TickCount = 0;
         private R_TRIG _trigDelay = new R_TRIG();
@@ -48,7 +48,7 @@ namespace EPCommon.Model.Scripts
         {
             Dispose(false);
         }
-        protected virtual void Dispose(bool dispoing)
+        protected virtual void Dispose(bool disposing)
         {
             if (lua != null)
                 lua.Dispose();
@@ -222,7 +222,7 @@ namespace EPCommon.Model.Scripts
                 lua.Dispose();
                 ListRegions.Clear();
                 ListTrends.Clear();
-                ListSeqenceCmd.Clear();
+                ListSequenceCmd.Clear();
                 functor.Reset();
             }
             lua = new Lua();
@@ -272,7 +272,7 @@ namespace EPCommon.Model.Scripts
                                 }
                                 else
                                 {
-                                    ListSeqenceCmd.Add(si.Container.Parse());
+                                    ListSequenceCmd.Add(si.Container.Parse());
                                     si = new ScriptIf(item.Content, null);
                                 }
                             }
@@ -326,18 +326,18 @@ namespace EPCommon.Model.Scripts
                                 }
                                 else
                                 {
-                                    ListSeqenceCmd.Add(si.Container.Parse());
+                                    ListSequenceCmd.Add(si.Container.Parse());
                                     si = null;
-                                    ListSeqenceCmd.Add(item.Content);
+                                    ListSequenceCmd.Add(item.Content);
                                 }
                             }
                             else
-                                ListSeqenceCmd.Add(item.Content);
+                                ListSequenceCmd.Add(item.Content);
                             break;
                     }
                 }
                 if (null != si)
-                    ListSeqenceCmd.Add(si.Container.Parse());
+                    ListSequenceCmd.Add(si.Container.Parse());
                 foreach (var item in model.Variants)
                 {
                     if (item == null)
@@ -444,13 +444,13 @@ namespace EPCommon.Model.Scripts
             string varName = string.Empty;
             try
             {
-                long elpasedTicket = item.Ticket - StartTicket;
+                long elapsedTicket = item.Ticket - StartTicket;
                 int n = 0;
                 foreach (var regionItem in ListRegions)
                 {
                     if (null != regionItem)
                     {
-                        var val = regionItem.Calc(item.RawData, elpasedTicket);
+                        var val = regionItem.Calc(item.RawData, elapsedTicket);
                         item.RegionData[n++] = val;
                         lua[regionItem.Name] = val;
 
@@ -465,12 +465,12 @@ namespace EPCommon.Model.Scripts
                         varName = trendItem.Name;
                         lua.DoString(trendItem.Formula, "chunk");
                         var val = (double)lua[trendItem.Name + ".Value"];
-                        item.TrendData[n++] = trendItem.Calc(trendItem.Name, val, elpasedTicket, model.Param.DelayTime, model.Param.NormalizeTime);
+                        item.TrendData[n++] = trendItem.Calc(trendItem.Name, val, elapsedTicket, model.Param.DelayTime, model.Param.NormalizeTime);
                         lua[trendItem.Name + ".Trigger"] = trendItem.Trigger;
                     }
                 }
                 item.TrendNum = n;
-                _trigDelay.CLK = elpasedTicket > model.Param.DelayTime;
+                _trigDelay.CLK = elapsedTicket > model.Param.DelayTime;
                 if (!_trigDelay.CLK)
                     return false;
                 if (_trigDelay.Q)
@@ -480,7 +480,7 @@ namespace EPCommon.Model.Scripts
                 }
                 lua["sysTime"] = item.Ticket;
                 lua["sysTick"] = TickCount++;
-                _trigNormalize.CLK = elpasedTicket > model.Param.DelayTime + model.Param.NormalizeTime;
+                _trigNormalize.CLK = elapsedTicket > model.Param.DelayTime + model.Param.NormalizeTime;
                 if (!_trigNormalize.CLK)
                     return false;
                 if (_trigNormalize.Q)
@@ -488,7 +488,7 @@ namespace EPCommon.Model.Scripts
                     if (model.Param.NormalizeTime > 0)
                     {
                         string sTime = new DateTime(item.Ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
-                        Notify(new InfoEventArgs { Type = EndPointFlag.Normalize, Info = string.Format("Normalize completed at {0}.Elapsed {1} ms", sTime, elpasedTicket) });
+                        Notify(new InfoEventArgs { Type = EndPointFlag.Normalize, Info = string.Format("Normalize completed at {0}.Elapsed {1} ms", sTime, elapsedTicket) });
                     }
                 }
                 n = 0;
@@ -496,22 +496,22 @@ namespace EPCommon.Model.Scripts
                 {
                     if (null != trendItem)
                     {
-                        trendItem.Check(trendItem.Name, elpasedTicket, model.Param.DelayTime + model.Param.NormalizeTime);
+                        trendItem.Check(trendItem.Name, elapsedTicket, model.Param.DelayTime + model.Param.NormalizeTime);
                         lua[trendItem.Name + ".Trigger"] = trendItem.Trigger;
                     }
                 }
                 if (!(bool)lua["EndPoint"])
                 {
-                    for (var i = IR; i < ListSeqenceCmd.Count; i++)
+                    for (var i = IR; i < ListSequenceCmd.Count; i++)
                     {
-                        varName = ListSeqenceCmd[i];
-                        lua.DoString(ListSeqenceCmd[i], "chunk");
+                        varName = ListSequenceCmd[i];
+                        lua.DoString(ListSequenceCmd[i], "chunk");
                     }
                     varName = string.Empty;
                     if ((bool)lua["EndPoint"])
                     {
                         string sTime = new DateTime(item.Ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
-                        Notify(new InfoEventArgs { Type = EndPointFlag.Capture, Name = "", Info = string.Format("Capture EndPoint at {0}, Elapsed {1} ms",sTime, elpasedTicket), Ticket = item.Ticket, Arg=model.Param.EnableEPDEventTriggerControl });
+                        Notify(new InfoEventArgs { Type = EndPointFlag.Capture, Name = "", Info = string.Format("Capture EndPoint at {0}, Elapsed {1} ms",sTime, elapsedTicket), Ticket = item.Ticket, Arg=model.Param.EnableEPDEventTriggerControl });
                         return false;
                     }
                 }

@@ -13,10 +13,10 @@ namespace EPCommon.Model.Scripts
         private ObservableCollection<Variant> variants;
         private ObservableCollection<Formula> formulas;
         private ObservableCollection<Sequence> sequences;
-        private Parameters paramters;
+        private Parameters parameters;
         public ScriptModelDefine()
         {
-            paramters = new Parameters();
+            parameters = new Parameters();
             regions = new ObservableCollection<Region>();
             variants = new ObservableCollection<Variant>();
             formulas = new ObservableCollection<Formula>();
@@ -25,7 +25,7 @@ namespace EPCommon.Model.Scripts
 
         public ScriptModelDefine(bool template)
         {
-            paramters = new Parameters();
+            parameters = new Parameters();
             regions = new ObservableCollection<Region>()
             {
                 new Region(){Name="R1",FilterTime=3000}
@@ -46,7 +46,7 @@ namespace EPCommon.Model.Scripts
         public string Name { get; set; }
 
         [XmlElement("Parameters")]
-        public Parameters Param { get { return paramters; } set { SetProperty(ref paramters, value); } }
+        public Parameters Param { get { return parameters; } set { SetProperty(ref parameters, value); } }
 
         [XmlArray("Regions"), XmlArrayItem("Region")]
         public ObservableCollection<Region> Regions { get { return regions; } set { SetProperty(ref regions, value); } }

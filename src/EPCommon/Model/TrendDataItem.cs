@@ -64,60 +64,55 @@ namespace EPCommon.Model
 
         public double Calc(string name,double v,long elapsed,int delayTime,int normalizeTime)
         {
+            v = Filter(v);
+
+            if (bSlope)
             {
+                triggerNormalize.CLK = elapsed > delayTime + normalizeTime + filterTime/2;
+                if (triggerNormalize.CLK)
                 {
-                    v = Filter(v);
-
-                    if (bSlope)
+                    if (triggerNormalize.Q)
                     {
-                        triggerNormalize.CLK = elapsed > delayTime + normalizeTime + filterTime/2;
-                        if (triggerNormalize.CLK)
-                        {
-                            if (triggerNormalize.Q)
-                            {
-                                base.Reset();
-                            }
-                            fd = v;
+                        base.Reset();
+                    }
+                    fd = v;
 
-                        }
-                        else
-                        {
-                            fd = 0;
-                        }
+                }
+                else
+                {
+                    fd = 0;
+                }
 
-                        Insert(fd, elapsed);
+                Insert(fd, elapsed);
+            }
+            else
+            {
+                triggerNormalize.CLK = (normalizeTime>0&&elapsed > delayTime);
+                if (triggerNormalize.CLK)
+                {
+                    if (triggerNormalize.Q)
+                    {
+                        base.Reset();
+                    }
+                    if (elapsed < delayTime + normalizeTime)
+                    {
+                        normalizeValue += v;
+                        ++normalizeCount;
+                        fd = 1;
                     }
                     else
                     {
-                        triggerNormalize.CLK = (normalizeTime>0&&elapsed > delayTime);
-                        if (triggerNormalize.CLK)
-                        {
-                            if (triggerNormalize.Q)
-                            {
-                                base.Reset();
-                            }
-                            if (elapsed < delayTime + normalizeTime)
-                            {
-                                normalizeValue += v;
-                                ++normalizeCount;
-                                fd = 1;
-                            }
-                            else
-                            {
-                                fd = (normalizeCount > 0) ? v / (normalizeValue / normalizeCount) : v;
-                            }
-                            fd = Filter(fd, filterTime,elapsed);
-
-                            Insert(fd, elapsed);
-                        }
-                        else
-                        {
-                            fd = Filter(v, filterTime, elapsed);
-                            Insert(fd, elapsed);
-                        }
+                        fd = (normalizeCount > 0) ? v / (normalizeValue / normalizeCount) : v;
                     }
-                }
+                    fd = Filter(fd, filterTime,elapsed);
 
+                    Insert(fd, elapsed);
+                }
+                else
+                {
+                    fd = Filter(v, filterTime, elapsed);
+                    Insert(fd, elapsed);
+                }
             }
 
             return fd;

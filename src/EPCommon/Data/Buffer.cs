@@ -21,7 +21,7 @@ namespace EPCommon.Data
         {
             _name = name;
             CreateBuffer(size, dataLen, extraLen);
-            _item.RawData = new ushort[1024];
+            _item.RawData = new ushort[EpConst.MAX_RAW_DATA_LENGTH];
             _item.RegionData = new double[32];
             _item.TrendData = new double[32];
         }
@@ -157,11 +157,11 @@ namespace EPCommon.Data
                     Buffer.BlockCopy(_items[idx].TrendData, 0, item.TrendData, 0, item.TrendData.Length * 8);
                     Buffer.BlockCopy(_items[idx].RegionData, 0, item.RegionData, 0, item.RegionData.Length * 8);
                     ret = true;
-                    idx = (idx += 1) % _items.Length;
+                    idx = (idx + 1) % _items.Length;
                     break;
 
                 }
-                idx = (idx += 1) % _items.Length;
+                idx = (idx + 1) % _items.Length;
             }
 
             return ret ? idx : save;
@@ -223,14 +223,14 @@ namespace EPCommon.Data
         {
             hardware = new HardwareInfo();
             hardware.Serial = new char[16];
-            hardware.Wave = new double[1024];
+            hardware.Wave = new double[EpConst.MAX_RAW_DATA_LENGTH];
             for (int i = 0; i < (int)FileConst.Max_Step; i++)
             {
                 steps[i].Name = new byte[1024];
             }
 
-            rawBuffer = new DataBlock("RawData", size, 1024, 32);
-            dataBuffer = new DataBlock("ProcessedData", size, 1024, 32);
+            rawBuffer = new DataBlock("RawData", size, EpConst.MAX_RAW_DATA_LENGTH, 32);
+            dataBuffer = new DataBlock("ProcessedData", size, EpConst.MAX_RAW_DATA_LENGTH, 32);
             Len = size;
             running = false;
         }

@@ -33,7 +33,6 @@ namespace EPCommon.Model.Policy
         {
             if (time < TimeWindow || 0 == TimeWindow)
             {
-                double old = _refValue;
                 CalcRefValue(value, time, Notify);
                 return false;
             }
@@ -76,7 +75,6 @@ namespace EPCommon.Model.Policy
                     _count = 0;
                     _total = 0;
                     _startTime = 0;
-                    double old = _refValue;
                     _refValue = Math.Max(_refValue, average);
                     return true;
                 }

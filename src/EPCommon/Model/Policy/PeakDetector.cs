@@ -76,7 +76,6 @@ namespace EPCommon.Model.Policy
             bool bTrend = _peak ? dValue >= _prevPoint.dValue : dValue <= _prevPoint.dValue;
 
 
-            var info = $"Find {_step.ToString()} , Value {dValue.ToString("F1")},Time {time}, bOver is {bOver}, bTrend is {bTrend} First Poinit is {_firstPoint.dValue.ToString("F1")}, {_firstPoint.nTick}";
             var entry = _step;
 
             switch (_step)
@@ -150,7 +149,7 @@ namespace EPCommon.Model.Policy
                     break;
 
                 case Step.FindDatumPoint2:
-                    bool bTurn = bTrend ? false : true;
+                    bool bTurn = !bTrend;
                     if (!bTurn)
                     {
                         bTurn = Math.Abs(dValue - _prevPoint.dValue) < PV_FAULT_FACTOR * Math.Abs(dValue - _mv.findPoint(time, ValidationTime));
@@ -189,7 +188,7 @@ namespace EPCommon.Model.Policy
 
             if (_step != entry)
             {
-                info = $"Find {_step.ToString()} , Value {dValue.ToString("F1")},Time {time}, bOver is {bOver}, " + 
+                var info = $"Find {_step.ToString()} , Value {dValue.ToString("F1")},Time {time}, bOver is {bOver}, " + 
                     $"bTrend is {bTrend} First Poinit is {_firstPoint.dValue.ToString("F1")}, {_firstPoint.nTick}" +
                      $"Second Poinit is {_secondPoint.dValue.ToString("F1")}, {_secondPoint.nTick}";
                 LOG.Info(info);

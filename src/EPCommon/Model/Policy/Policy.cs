@@ -104,7 +104,6 @@ namespace EPCommon.Model.Policy
             {
                 _timer.Start(Time);
             }
-            string info = string.Format("{0} Time check. Value is {1}, elpased {2} ms.", name, value.ToString("F2"), elapsedTime);
             if (!_policy.Calc(value, elapsedTime - checkTime, Notify))
             {
                 _timer.Start(Time);
@@ -113,7 +112,7 @@ namespace EPCommon.Model.Policy
             _trigEvent.CLK = _timer.IsTimeout();
             if (_trigEvent.Q)
             {
-                info = string.Format("{0} {1} is triggered by elpased {2} ms, ValidationTime {3}", name, _policy.ToString(), elapsedTime, Time);
+                string info = string.Format("{0} {1} is triggered by elpased {2} ms, ValidationTime {3}", name, _policy.ToString(), elapsedTime, Time);
                 Notify.Invoke(new InfoEventArgs { Type = EndPointFlag.Check, Info = info });
             }
             return _trigEvent.Q;

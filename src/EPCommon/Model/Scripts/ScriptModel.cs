@@ -244,8 +244,7 @@ namespace EPCommon.Model.Scripts
                     {
                         continue;
                     }
-                    string formula = item.Expression;
-                    TrendDataItem data = new TrendDataItem(item.Name, formula, item.Endpoint, item.AlgorithmType.ToString(), Notify);
+                    TrendDataItem data = new TrendDataItem(item.Name, item.Expression, item.Endpoint, item.AlgorithmType.ToString(), Notify);
                     ListTrends.Add(data);
                     functor.Add(item.Name, data);
                 }
@@ -396,7 +395,7 @@ namespace EPCommon.Model.Scripts
                 _trigNormalize.RST = true;
                 _trigNormalize.CLK = false;
                 lua["LastEpdTime"] = ticket;
-                lua["sysTime"] = new DateTime(ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                lua["sysTime"] = new DateTime(ticket * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd HH:mm:ss.fff");
                 lua["sysTicket"] = 0;
                 lua["EndPoint"] = false;
                 foreach (var variant in model.Variants)
@@ -409,8 +408,7 @@ namespace EPCommon.Model.Scripts
                 }
                 foreach (var item in ListTrends)
                 {
-                    string trendInit = "{}";
-                    lua.DoString(item.Name + " = " + trendInit, "chunk");
+                    lua.DoString(item.Name + " = {}", "chunk");
                 }
                 IR = 0;
                 foreach (var item in ListRegions)
@@ -423,7 +421,7 @@ namespace EPCommon.Model.Scripts
                     if (null != item)
                         item.Reset();
                 }
-                string sTime = new DateTime(ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                string sTime = new DateTime(ticket * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd HH:mm:ss.fff");
                 Notify(new InfoEventArgs { Type = EndPointFlag.Info, Info = string.Format("Start at {0}. Wait {1} ms", sTime, model.Param.DelayTime) });
             }
             catch (Exception ex)
@@ -475,7 +473,7 @@ namespace EPCommon.Model.Scripts
                     return false;
                 if (_trigDelay.Q)
                 {
-                    string sTime = new DateTime(item.Ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    string sTime = new DateTime(item.Ticket * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd HH:mm:ss.fff");
                     Notify(new InfoEventArgs { Type = EndPointFlag.DelayEnd, Info = string.Format("Delay {0} ms passed at {1}", model.Param.DelayTime, sTime) });
                 }
                 lua["sysTime"] = item.Ticket;
@@ -487,11 +485,10 @@ namespace EPCommon.Model.Scripts
                 {
                     if (model.Param.NormalizeTime > 0)
                     {
-                        string sTime = new DateTime(item.Ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        string sTime = new DateTime(item.Ticket * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd HH:mm:ss.fff");
                         Notify(new InfoEventArgs { Type = EndPointFlag.Normalize, Info = string.Format("Normalize completed at {0}.Elapsed {1} ms", sTime, elapsedTicket) });
                     }
                 }
-                n = 0;
                 foreach (var trendItem in ListTrends)
                 {
                     if (null != trendItem)
@@ -510,7 +507,7 @@ namespace EPCommon.Model.Scripts
                     varName = string.Empty;
                     if ((bool)lua["EndPoint"])
                     {
-                        string sTime = new DateTime(item.Ticket * 10000).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        string sTime = new DateTime(item.Ticket * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd HH:mm:ss.fff");
                         Notify(new InfoEventArgs { Type = EndPointFlag.Capture, Name = "", Info = string.Format("Capture EndPoint at {0}, Elapsed {1} ms",sTime, elapsedTicket), Ticket = item.Ticket, Arg=model.Param.EnableEPDEventTriggerControl });
                         return false;
                     }

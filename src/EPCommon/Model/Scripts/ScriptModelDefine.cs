@@ -107,7 +107,7 @@ namespace EPCommon.Model.Scripts
             }
             set
             {
-                SetProperty<ObservableCollection<UIScriptModelDefine>>(ref models, value);
+                SetProperty(ref models, value);
             }
         }
 

@@ -35,8 +35,6 @@ namespace EPCommon.Interface
 
         public static string ParseColum(string logic)
         {
-            string[] s = new string[] { "C1", "C2", "C3" };
-
             return "";
         }
 
